@@ -62,8 +62,26 @@ internal static class ActionExecutor
     /// 修飾鍵按下、主鍵按下放開、修飾鍵放開，一次 SendInput 送完。</summary>
     public static void SendCombo(string combo)
     {
-        var mods = new List<ushort>();
-        Keys key = Keys.None;
+        if (!TryParseCombo(combo, out List<ushort> mods, out Keys key))
+        {
+            Log.Write($"無法解析按鍵組合: {combo}");
+            return;
+        }
+        Native.INPUT[] inputs =
+        [
+            .. mods.Select(m => KeyInput(m, false)),
+            KeyInput((ushort)key, false),
+            KeyInput((ushort)key, true),
+            .. Enumerable.Reverse(mods).Select(m => KeyInput(m, true))
+        ];
+        Native.SendInput((uint)inputs.Length, inputs, Marshal.SizeOf<Native.INPUT>());
+    }
+
+    /// <summary>修飾鍵（Ctrl、Shift、Alt、Win，不分大小寫）加上正好一個依 Keys 命名的主鍵。</summary>
+    private static bool TryParseCombo(string combo, out List<ushort> mods, out Keys key)
+    {
+        mods = [];
+        key = Keys.None;
         foreach (string part in combo.Split('+').Select(p => p.Trim()))
         {
             switch (part.ToUpperInvariant())
@@ -77,25 +95,12 @@ internal static class ActionExecutor
                     string name = part.Length == 1 && char.IsDigit(part[0]) ? "D" + part : part;
                     if (key != Keys.None || !Enum.TryParse(name, true, out key) || key is <= Keys.None or > (Keys)0xFF)
                     {
-                        Log.Write($"無法解析按鍵組合: {combo}");
-                        return;
+                        return false;
                     }
                     break;
             }
         }
-        if (key == Keys.None)
-        {
-            Log.Write($"無法解析按鍵組合: {combo}");
-            return;
-        }
-        Native.INPUT[] inputs =
-        [
-            .. mods.Select(m => KeyInput(m, false)),
-            KeyInput((ushort)key, false),
-            KeyInput((ushort)key, true),
-            .. Enumerable.Reverse(mods).Select(m => KeyInput(m, true))
-        ];
-        Native.SendInput((uint)inputs.Length, inputs, Marshal.SizeOf<Native.INPUT>());
+        return key != Keys.None;
     }
 
     private static Native.INPUT KeyInput(ushort vk, bool up) => new()

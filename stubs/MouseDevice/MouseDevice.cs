@@ -5,6 +5,7 @@
 //   | wait MS | exit | # comment        (BUTTON: right, middle or left)
 // Without a script the program runs idle on the stand-in desktop. Not part of the program.
 using System.Runtime.InteropServices;
+using MouseGesture;
 
 namespace MouseDevice;
 
@@ -44,11 +45,12 @@ internal static class MouseDevice
                         Application.Exit();
                         break;
                     case "move":
-                        stub_mouse(0x200, N(1), N(2));
+                        stub_mouse(Native.WM_MOUSEMOVE, N(1), N(2));
                         break;
                     default:
-                        // down/up right|middle|left: WM_RBUTTONDOWN 0x204, WM_MBUTTONDOWN 0x207, WM_LBUTTONDOWN 0x201; up is one more.
-                        int msg = w[1] switch { "right" => 0x204, "middle" => 0x207, _ => 0x201 } + (w[0] == "up" ? 1 : 0);
+                        // The button-up message of each button is its button-down message plus one.
+                        int msg = w[1] switch { "right" => Native.WM_RBUTTONDOWN, "middle" => Native.WM_MBUTTONDOWN, _ => Native.WM_LBUTTONDOWN }
+                                  + (w[0] == "up" ? 1 : 0);
                         stub_mouse(msg, N(2), N(3));
                         break;
                 }
