@@ -71,7 +71,9 @@ internal sealed class GestureEditForm : Form
         _cboAction.DisplayMember = "Text";
         _cboAction.ValueMember = "Type";
         // The list binds Text for display and Type as value, so SelectedValue can be set straight
-        // from an ActionType. The data source must be set first.
+        // from an ActionType. The data source must be set first, and the list needs the form's
+        // binding context before that, as it is not on the form yet.
+        _cboAction.BindingContext = BindingContext;
         _cboAction.DataSource = Enum.GetValues<ActionType>()
             .Select(a => new ActionEntry(a, ActionExecutor.Describe(a)))
             .ToList();
@@ -289,7 +291,7 @@ internal sealed class GestureEditForm : Form
             {
                 using var hint = new SolidBrush(Color.FromArgb(150, 150, 160));
                 using var f = new Font("Microsoft JhengHei UI", 10F);
-                var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+                using var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
                 g.DrawString("在這裡按住左鍵畫出手勢", f, hint, ClientRectangle, sf);
                 return;
             }

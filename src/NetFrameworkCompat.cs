@@ -19,11 +19,6 @@ namespace MouseGesture
             public static string? ProcessPath => typeof(NetFrameworkCompat).Assembly.Location;
         }
 
-        extension(string s)
-        {
-            public bool Contains(string value, StringComparison comparison) => s.IndexOf(value, comparison) >= 0;
-        }
-
         extension(TextBox box)
         {
             /// <summary>空白時顯示的灰色提示文字（EM_SETCUEBANNER）。</summary>

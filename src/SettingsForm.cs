@@ -22,6 +22,11 @@ internal sealed class SettingsForm : Form
     private readonly CheckBox _chkLabel = new();
     private readonly CheckBox _chkRocker = new();
     private readonly TextBox _txtExcluded = new();
+    // Set while the button of a double-click is down: the double-click edits the row, and the
+    // check that it also toggles is put back.
+    private bool _doubleClick;
+    // The first column holds arrow glyphs, drawn in a larger font than the form's; one for all rows.
+    private readonly Font _arrowFont = new("Segoe UI", 11f);
 
     public SettingsForm(AppConfig cfg)
     {
@@ -36,6 +41,7 @@ internal sealed class SettingsForm : Form
         AutoScaleMode = AutoScaleMode.Dpi;
         Font = new Font("Microsoft JhengHei UI", 9f);
         Icon = AppIcon.Create(enabled: true);
+        Disposed += (_, _) => _arrowFont.Dispose();
 
         var tabs = new TabControl { Dock = DockStyle.Fill, Padding = new Point(12, 6) };
         tabs.TabPages.Add(BuildGesturePage());
@@ -93,8 +99,16 @@ internal sealed class SettingsForm : Form
         _lv.Columns.Add("參數", 180);
         _lv.Columns.Add("名稱", 160);
         _lv.DoubleClick += (_, _) => EditSelected();
+        _lv.MouseDown += (_, e) => _doubleClick = e.Clicks > 1;
+        _lv.MouseUp += (_, _) => _doubleClick = false;
         _lv.ItemChecked += (_, e) =>
         {
+            if (_doubleClick)
+            {
+                _doubleClick = false;
+                e.Item.Checked = !e.Item.Checked;
+                return;
+            }
             // This writes straight into the copied gesture list. It can also fire while
             // RefreshList adds items, which only writes the same value back.
             if (e.Item.Tag is GestureItem g) g.Enabled = e.Item.Checked;
@@ -143,8 +157,7 @@ internal sealed class SettingsForm : Form
             item.SubItems.Add(ActionExecutor.Describe(g.Action));
             item.SubItems.Add(g.Param);
             item.SubItems.Add(g.Name);
-            // The first column holds arrow glyphs, drawn in a larger font than the form's.
-            item.Font = new Font("Segoe UI", 11f);
+            item.Font = _arrowFont;
             _lv.Items.Add(item);
             // Exact comparison selects the row that was just added or edited. Uniqueness is
             // already checked case-insensitively.

@@ -23,9 +23,8 @@ internal static class Startup
         {
             using var key = Registry.CurrentUser.OpenSubKey(RunKey);
             var v = key?.GetValue(ValueName) as string;
-            // Only checks that the stored command mentions the value name, not that it points to
-            // this executable.
-            return v != null && v.Contains(ValueName, StringComparison.OrdinalIgnoreCase);
+            // Enabled only when the stored command runs this executable, as Set writes it.
+            return string.Equals(v, $"\"{ExePath}\"", StringComparison.OrdinalIgnoreCase);
         }
         catch { return false; }
     }

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Microsoft.Win32;
 
 namespace MouseGesture.Tests;
@@ -8,6 +9,22 @@ public class TrayTests
     public TrayTests() => Desktop.Init();
 
     private static void Click(Form form, string text) => Desktop.Find<Button>(form, b => b.Text == text).PerformClick();
+
+    /// <summary>Presses and releases the left button twice on the row, where Mono's ListView takes the mouse: its inner rows control.</summary>
+    private static void DoubleClick(ListView list, ListViewItem item)
+    {
+        var rows = (Control)typeof(ListView).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+            .Single(f => f.FieldType.Name == "ItemControl").GetValue(list)!;
+        var at = rows.PointToClient(list.PointToScreen(new Point(item.Bounds.X + 100, item.Bounds.Y + 4)));
+        foreach (var clicks in new[] { 1, 2 })
+        {
+            var e = new MouseEventArgs(MouseButtons.Left, clicks, at.X, at.Y, 0);
+            foreach (var step in new[] { "OnMouseDown", "OnMouseUp" })
+            {
+                typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(rows, [e]);
+            }
+        }
+    }
 
     private static AppConfig? RunSettings(string button)
     {
@@ -52,6 +69,11 @@ public class TrayTests
         var g = dlg.Result;
         Assert.Equal(("LU", ActionType.LaunchApp, "/usr/bin/app|--new", "範例"), (g.Sequence, g.Action, g.Param, g.Name));
         Assert.Equal(DialogResult.OK, dlg.DialogResult);
+
+        using var edit = new GestureEditForm(new GestureItem { Sequence = "D", Action = ActionType.Minimize, Name = "最小化視窗" }, 20, false);
+        edit.Show();
+        Click(edit, "確定");
+        Assert.Equal((ActionType.Minimize, "最小化視窗"), (edit.Result.Action, edit.Result.Name));
     }
 
     [Fact]
@@ -65,7 +87,12 @@ public class TrayTests
 
         tray.OpenSettings();
         var form = Application.OpenForms.OfType<SettingsForm>().Single();
-        Desktop.Find<ListView>(form, _ => true).Items[0].Checked = true;
+        var list = Desktop.Find<ListView>(form, _ => true);
+        list.Items[0].Checked = true;
+        // The double-click opens the edit dialog, which is cancelled.
+        SynchronizationContext.Current!.Post(_ => Application.OpenForms.OfType<GestureEditForm>().Single().Close(), null);
+        DoubleClick(list, list.Items[0]);
+        Assert.True(list.Items[0].Checked);
         Click(form, "確定");
 
         Assert.True(AppConfig.Load().Gestures.Single().Enabled);
