@@ -253,7 +253,7 @@ internal sealed class SettingsForm : Form
         const int left = 130;
         int y = 14;
 
-        T(page, "觸發鍵", 4, y + 4);
+        AddLabel(page, "觸發鍵", 4, y + 4);
         _cboTrigger.DropDownStyle = ComboBoxStyle.DropDownList;
         _cboTrigger.Items.AddRange(new object[] { "滑鼠右鍵", "滑鼠中鍵" });
         _cboTrigger.Location = new Point(left, y);
@@ -261,7 +261,7 @@ internal sealed class SettingsForm : Form
         page.Controls.Add(_cboTrigger);
         y += 36;
 
-        T(page, "方向靈敏度", 4, y + 4);
+        AddLabel(page, "方向靈敏度", 4, y + 4);
         // LoadToUi clamps the stored value to this 8–200 range, because setting Value outside
         // Minimum/Maximum throws.
         _numMinSeg.Minimum = 8; _numMinSeg.Maximum = 200;
@@ -290,7 +290,7 @@ internal sealed class SettingsForm : Form
         y += 40;
 
         // ── 軌跡 ──
-        T(page, "軌跡顯示", 4, y, bold: true);
+        AddLabel(page, "軌跡顯示", 4, y, bold: true);
         y += 26;
         _chkTrail.Text = "畫出滑鼠軌跡";
         _chkTrail.Location = new Point(left, y);
@@ -299,14 +299,14 @@ internal sealed class SettingsForm : Form
         page.Controls.Add(_chkTrail);
         y += 32;
 
-        T(page, "軌跡顏色", 4, y + 4);
+        AddLabel(page, "軌跡顏色", 4, y + 4);
         _btnColor.Location = new Point(left, y);
         _btnColor.Size = new Size(80, 26);
         _btnColor.FlatStyle = FlatStyle.Flat;
         _btnColor.Click += (_, _) => PickColor();
         page.Controls.Add(_btnColor);
 
-        T(page, "線寬", 230, y + 4);
+        AddLabel(page, "線寬", 230, y + 4);
         _numWidth.Minimum = 1; _numWidth.Maximum = 20;
         _numWidth.Location = new Point(275, y);
         _numWidth.Size = new Size(60, 24);
@@ -320,7 +320,7 @@ internal sealed class SettingsForm : Form
         y += 40;
 
         // ── 排除程序 ──
-        T(page, "排除的程序（一行一個，不含 .exe）", 4, y, bold: true);
+        AddLabel(page, "排除的程序（一行一個，不含 .exe）", 4, y, bold: true);
         y += 26;
         _txtExcluded.Multiline = true;
         _txtExcluded.ScrollBars = ScrollBars.Vertical;
@@ -404,7 +404,7 @@ internal sealed class SettingsForm : Form
     }
 
     // 標籤小幫手
-    private void T(TabPage p, string text, int x, int y, bool bold = false)
+    private void AddLabel(TabPage p, string text, int x, int y, bool bold = false)
     {
         var label = new Label
         {
