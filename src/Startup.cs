@@ -8,14 +8,7 @@ internal static class Startup
     private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
     private const string ValueName = "MouseGesture";
 
-    private static string ExePath
-    {
-        get
-        {
-            var p = Environment.ProcessPath;
-            return p ?? "";
-        }
-    }
+    private static string ExePath => Environment.ProcessPath ?? "";
 
     public static bool IsEnabled()
     {
