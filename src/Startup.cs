@@ -10,6 +10,9 @@ internal static class Startup
 
     private static string ExePath => Environment.ProcessPath ?? "";
 
+    // Quoted so paths with spaces run as one command.
+    private static string Command => $"\"{ExePath}\"";
+
     public static bool IsEnabled()
     {
         try
@@ -17,7 +20,7 @@ internal static class Startup
             using var key = Registry.CurrentUser.OpenSubKey(RunKey);
             var v = key?.GetValue(ValueName) as string;
             // Enabled only when the stored command runs this executable, as Set writes it.
-            return string.Equals(v, $"\"{ExePath}\"", StringComparison.OrdinalIgnoreCase);
+            return string.Equals(v, Command, StringComparison.OrdinalIgnoreCase);
         }
         catch { return false; }
     }
@@ -33,8 +36,7 @@ internal static class Startup
             {
                 // Nothing is written when the process path is unknown.
                 if (ExePath.Length == 0) return;
-                // Quoted so paths with spaces run as one command.
-                key.SetValue(ValueName, $"\"{ExePath}\"");
+                key.SetValue(ValueName, Command);
             }
             else
             {
